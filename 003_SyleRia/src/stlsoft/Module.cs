@@ -1,0 +1,243 @@
+using System;
+using System.Collections;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Security;
+
+
+internal partial class Module
+{
+	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	public static extern void SetLastError(uint p0);
+	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	public static extern uint GetLastError();
+	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	public static unsafe extern int GetTokenInformation(void *p0, int p1, void *p2, uint p3, uint *p4);
+	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	public static unsafe extern void *GetCurrentProcess();
+	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	public static unsafe extern int OpenProcessToken(void *p0, uint p1, void **p2);
+	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	public static unsafe extern void *GetProcessHeap();
+	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	public static unsafe extern void *HeapAlloc(void *p0, uint p1, uint p2);
+	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	public static unsafe extern int HeapFree(void *p0, uint p1, void *p2);
+	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	public static unsafe extern uint FormatMessageW(uint p0, void *p1, uint p2, uint p3, char *p4, uint p5, sbyte **p6);
+	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	public static unsafe extern int CloseHandle(void *p0);
+	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	public static unsafe extern void Sec_Free(void *p0);
+	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	public static unsafe extern void *Sec_Alloc(uint p0);
+	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	public static unsafe extern void OutputDebugStringW(char *p0);
+	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	public static unsafe extern int LookupPrivilegeNameW(char *p0, _LUID *p1, char *p2, uint *p3);
+	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	public static unsafe extern int LookupPrivilegeDisplayNameW(char *p0, char *p1, char *p2, uint *p3, uint *p4);
+	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	public static unsafe extern void *Sec_AllocSidFromThreadContext(uint p0, uint *p1);
+	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	public static unsafe extern void *Sec_AllocSidFromProcessContext(uint *p0);
+	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	public static unsafe extern int LookupAccountSidW(char *p0, void *p1, char *p2, uint *p3, char *p4, uint *p5, int *p6);
+	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	public static unsafe extern int IsValidSid(void *p0);
+	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	public static unsafe extern void *Sec_SidDup(void *p0);
+	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	public static unsafe extern uint Sec_SidAsTextW(void *p0, char *p1, int *p2);
+	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	public static unsafe extern void *Sec_AllocSidFromUserNameW(char *p0, uint *p1);
+	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	public static unsafe extern int GetUserNameA(sbyte *p0, uint *p1);
+	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	public static unsafe extern int dh(void *p0, uint p1, void *p2);
+	/// <summary>
+	/// Returns the message length in characters after trailing whitespace and periods are removed,
+	/// or 0 when the system has no text for dwErr; buffer is always null-terminated when the result
+	/// is nonzero.
+	/// </summary>
+	public static unsafe uint FormatErrorMessage(uint dwErr, char *buffer, uint cchBuffer)
+	{
+		uint cch;
+		// 0x1000 asks for system message text and 0xFF keeps it on one line. 0x400 requests the
+		// user's default language. With no argument array, any inserts are left as written.
+		cch = FormatMessageW(0x10FF, null, dwErr, 0x400, buffer, cchBuffer, null);
+		if(0 != cch)
+		{
+			char *end;
+			// FormatMessageW ends its text with a line break, and often with a period. For
+			// example, a 19-character result ending in ".\r\n" is cut to 16 characters.
+			end = TrimTrailing(buffer, buffer + cch);
+			*(short*)end = 0;
+			// The byte distance is halved because each wide char is 2 bytes. For example, 32 bytes
+			// gives 16 characters.
+			cch = (uint)((int)end - (int)buffer) >> 1;
+		}
+		return cch;
+	}
+	public static unsafe void RestoreLastError(VellevioWin.LastErrorScope *scope)
+	{
+		// Reads the first 32-bit field of the scope as the saved error code, so the layout of
+		// LastErrorScope must keep that value at offset 0.
+		SetLastError((uint)*(int*)scope);
+	}
+	/// <summary>
+	/// Walks back from last, zeroing each tab, LF, CR, space or period until another character or
+	/// first is reached, and returns the new end. An empty range returns last unchanged.
+	/// </summary>
+	public static unsafe char *TrimTrailing(char *first, char *last)
+	{
+		if(first != last)
+		{
+			do
+			{
+				int ch;
+				char *prev;
+				prev = last - 1;
+				ch = *(ushort*)prev;
+				// The range check accepts exactly 9, 10, 13, 32 and 46. Any other character stops
+				// the trim.
+				if(9 <= ch && (ch <= 10 || ch == 13 || ch == 32 || ch == 46))
+				{
+					*(short*)prev = 0;
+					last = prev;
+				}
+				else
+				{
+					// Making first equal last is what ends the loop, so last keeps pointing just
+					// past the first kept character.
+					first = last;
+				}
+			}
+			while(first != last);
+		}
+		return last;
+	}
+	/// <summary>
+	/// Hands every element to cz as IDisposable. Elements that do not implement it arrive as null
+	/// through the as cast. The list itself is left intact, and clearing it is up to the caller.
+	/// </summary>
+	public static void DisposeAll(ArrayList pc)
+	{
+		int i;
+		int count;
+		i = 0;
+		// Count is read once, so the list must not change size while this loop runs.
+		count = pc.Count;
+		if(i < count)
+		{
+			do
+			{
+				IDisposable item;
+				item = pc[i] as IDisposable;
+				cz(ref item);
+				i = i + 1;
+			}
+			while(i < count);
+		}
+	}
+	/// <summary>
+	/// Layout of the buffer object: the heap handle at offset 0, 1024 bytes of inline space (512
+	/// wide chars) at offset 4, the data pointer at 1028 and the item count at 1032.
+	/// </summary>
+	[SpecialName]
+	public static unsafe stlsoft.aa *AutoBufferConstruct(stlsoft.aa *autoBuffer, uint cItems)
+	{
+		void *buffer;
+		void *heap;
+		heap = GetProcessHeap();
+		*(int*)autoBuffer = (int)heap;
+		// Up to 0x200 (512) chars fit in the inline space. Larger requests come from the process
+		// heap. For example, 600 chars needs 1200 bytes from HeapAlloc.
+		if(0x200 < cItems)
+		{
+			buffer = HeapAlloc(heap, 0, cItems * 2);
+		}
+		else
+		{
+			buffer = (byte *)autoBuffer + 4;
+		}
+		*(int*)((byte *)autoBuffer + 1028) = (int)buffer;
+		*(int*)((byte *)autoBuffer + 1028 + 4) = buffer == null ? 0 : (int)cItems;
+		return autoBuffer;
+	}
+	public static unsafe void AutoBufferDestroy(stlsoft.aa *autoBuffer)
+	{
+		uint ptr;
+		ptr = (uint)*(int*)((byte *)autoBuffer + 1028);
+		// Only heap memory is freed. The inline space belongs to the object itself, which is why
+		// the heap handle was saved at construction.
+		if((int)ptr != (int)((byte *)autoBuffer + 4))
+		{
+			HeapFree((void *)*(int*)autoBuffer, 0, (void *)ptr);
+		}
+	}
+	[SpecialName]
+	public static unsafe stlsoft.dotnetstl_project.ah *StringHolderConstruct(stlsoft.dotnetstl_project.ah *holder, string value)
+	{
+		IntPtr hglobal;
+		hglobal = Marshal.StringToHGlobalUni(value);
+		*(int*)holder = (int)hglobal.ToPointer();
+		return holder;
+	}
+	public static unsafe void StringHolderDestroy(stlsoft.dotnetstl_project.ah *holder)
+	{
+		IntPtr hglobal;
+		hglobal = new IntPtr(*(int*)holder);
+		Marshal.FreeHGlobal(hglobal);
+	}
+}
+
+namespace stlsoft
+{
+	namespace dotnetstl_project
+	{
+		/// <summary>
+		/// Enumerates an ArrayList by index, starting before the first element. Count is read on
+		/// every call, so items added during enumeration are seen.
+		/// </summary>
+		public class ArrayListEnumerator : System.Collections.IEnumerator
+		{
+			private ArrayList m_objects;
+			private int m_index;
+			public ArrayListEnumerator(ArrayList objects)
+			{
+				m_objects = objects;
+				m_index = -1;
+			}
+			object IEnumerator.Current
+			{
+				get
+				{
+					// Before the first MoveNext, or after MoveNext returns false, accessing
+					// Current throws, as IEnumerator requires.
+					if(m_index >= 0 && m_index < m_objects.Count)
+					{
+						return m_objects[m_index];
+					}
+					else
+					{
+						throw new InvalidOperationException();
+					}
+				}
+			}
+			bool IEnumerator.MoveNext()
+			{
+				if(m_index < m_objects.Count - 1)
+				{
+					m_index = m_index + 1;
+					return true;
+				}
+				return false;
+			}
+			void IEnumerator.Reset()
+			{
+				m_index = -1;
+			}
+		}
+	}
+}
