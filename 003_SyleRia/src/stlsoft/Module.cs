@@ -7,54 +7,69 @@ using System.Security;
 
 internal partial class Module
 {
-	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	[DllImport("kernel32")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
 	public static extern void SetLastError(uint p0);
-	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	[DllImport("kernel32")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
 	public static extern uint GetLastError();
-	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	[DllImport("advapi32")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
 	public static unsafe extern int GetTokenInformation(void *p0, int p1, void *p2, uint p3, uint *p4);
-	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	[DllImport("kernel32")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
 	public static unsafe extern void *GetCurrentProcess();
-	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	[DllImport("advapi32")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
 	public static unsafe extern int OpenProcessToken(void *p0, uint p1, void **p2);
-	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	[DllImport("kernel32")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
 	public static unsafe extern void *GetProcessHeap();
-	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	[DllImport("kernel32")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
 	public static unsafe extern void *HeapAlloc(void *p0, uint p1, uint p2);
-	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	[DllImport("kernel32")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
 	public static unsafe extern int HeapFree(void *p0, uint p1, void *p2);
-	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	[DllImport("kernel32")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
 	public static unsafe extern uint FormatMessageW(uint p0, void *p1, uint p2, uint p3, char *p4, uint p5, sbyte **p6);
-	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	[DllImport("kernel32")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
 	public static unsafe extern int CloseHandle(void *p0);
-	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	[DllImport("sec")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
 	public static unsafe extern void Sec_Free(void *p0);
-	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	[DllImport("sec")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
 	public static unsafe extern void *Sec_Alloc(uint p0);
-	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	[DllImport("kernel32")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
 	public static unsafe extern void OutputDebugStringW(char *p0);
-	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	[DllImport("advapi32")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
 	public static unsafe extern int LookupPrivilegeNameW(char *p0, _LUID *p1, char *p2, uint *p3);
-	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	[DllImport("advapi32")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
 	public static unsafe extern int LookupPrivilegeDisplayNameW(char *p0, char *p1, char *p2, uint *p3, uint *p4);
-	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	[DllImport("sec")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
 	public static unsafe extern void *Sec_AllocSidFromThreadContext(uint p0, uint *p1);
-	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	[DllImport("sec")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
 	public static unsafe extern void *Sec_AllocSidFromProcessContext(uint *p0);
-	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	[DllImport("advapi32")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
 	public static unsafe extern int LookupAccountSidW(char *p0, void *p1, char *p2, uint *p3, char *p4, uint *p5, int *p6);
-	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	[DllImport("advapi32")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
 	public static unsafe extern int IsValidSid(void *p0);
-	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	[DllImport("sec")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
 	public static unsafe extern void *Sec_SidDup(void *p0);
-	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	[DllImport("sec")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
 	public static unsafe extern uint Sec_SidAsTextW(void *p0, char *p1, int *p2);
-	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	[DllImport("sec")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
 	public static unsafe extern void *Sec_AllocSidFromUserNameW(char *p0, uint *p1);
-	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	[DllImport("advapi32")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
 	public static unsafe extern int GetUserNameA(sbyte *p0, uint *p1);
-	[MethodImplAttribute(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	[DllImport("sec")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
 	public static unsafe extern int dh(void *p0, uint p1, void *p2);
+	[DllImport("kernel32")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	public static unsafe extern void *GetCurrentThread();
+	[DllImport("advapi32")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
+	public static unsafe extern int OpenThreadToken(void *p0, uint p1, int p2, void **p3);
+	/// <summary>
+	/// Disposes item when it is non-null and then nulls the reference, so a second call does nothing.
+	/// </summary>
+	public static void cz<T>(ref T item) where T : class, IDisposable
+	{
+		if(null != item)
+		{
+			item.Dispose();
+			item = null;
+		}
+	}
 	/// <summary>
 	/// Returns the message length in characters after trailing whitespace and periods are removed,
 	/// or 0 when the system has no text for dwErr; buffer is always null-terminated when the result
@@ -192,10 +207,66 @@ internal partial class Module
 	}
 }
 
+/// <summary>
+/// The native structures are read by offset, so most declare only their size.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+public struct _LUID
+{
+}
+/// <summary>
+/// An 8-byte LUID, then the 4-byte attributes.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 12)]
+public struct _LUID_AND_ATTRIBUTES
+{
+}
+[StructLayout(LayoutKind.Sequential, Size = 56)]
+public struct _TOKEN_STATISTICS
+{
+}
+/// <summary>
+/// The 8-byte source name, then the source identifier LUID.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 16)]
+public struct _TOKEN_SOURCE
+{
+}
+public unsafe struct _SID_AND_ATTRIBUTES
+{
+	public void *Sid;
+	public uint Attributes;
+}
+
+namespace VellevioWin
+{
+	/// <summary>
+	/// The saved error code is the field at offset 0.
+	/// </summary>
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct LastErrorScope
+	{
+	}
+}
+
 namespace stlsoft
 {
+	/// <summary>
+	/// The layout is given in Module.AutoBufferConstruct's comment.
+	/// </summary>
+	[StructLayout(LayoutKind.Sequential, Size = 1036)]
+	internal struct aa
+	{
+	}
 	namespace dotnetstl_project
 	{
+		/// <summary>
+		/// The HGLOBAL of the held string is the field at offset 0.
+		/// </summary>
+		[StructLayout(LayoutKind.Sequential, Size = 4)]
+		internal struct ah
+		{
+		}
 		/// <summary>
 		/// Enumerates an ArrayList by index, starting before the first element. Count is read on
 		/// every call, so items added during enumeration are seen.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Runtime.InteropServices;
 using System.Security.Principal;
 
 namespace SyleRia.Security
@@ -62,10 +63,54 @@ namespace SyleRia.Security
 			Close();
 		}
 
-    public static AccessToken OpenThreadToken()
-    {
-      return null;
-    }
+		/// <summary>
+		/// Opens the calling thread's token for query, or returns null when it cannot be opened.
+		/// </summary>
+		public static unsafe AccessToken OpenThreadToken()
+		{
+			void *hToken;
+			// 0x18 is TOKEN_QUERY | TOKEN_QUERY_SOURCE. The token is opened as self, with the
+			// process's own security context.
+			if(0 == Module.OpenThreadToken(Module.GetCurrentThread(), 0x18, 1, &hToken))
+			{
+				return null;
+			}
+			return new AccessToken(hToken);
+		}
+
+		/// <summary>
+		/// Calls GetTokenInformation twice, first to learn the size and then into a buffer of that
+		/// size. Returns the buffer, or null when the call fails.
+		/// </summary>
+		private unsafe byte[] _get_information(int infoClass)
+		{
+			uint cb = 0;
+			Module.GetTokenInformation(m_hToken, infoClass, null, 0, &cb);
+			byte[] buffer = new byte[cb];
+			fixed(byte *p = buffer)
+			{
+				if(0 == Module.GetTokenInformation(m_hToken, infoClass, p, cb, &cb))
+				{
+					return null;
+				}
+			}
+			return buffer;
+		}
+
+		private unsafe GroupList _get_groups(int infoClass)
+		{
+			byte[] buffer = _get_information(infoClass);
+			if(null == buffer)
+			{
+				return null;
+			}
+			fixed(byte *p = buffer)
+			{
+				// TOKEN_GROUPS: the DWORD GroupCount, then the SID_AND_ATTRIBUTES array at
+				// pointer alignment.
+				return new GroupList(*(int *)p, (_SID_AND_ATTRIBUTES *)(p + sizeof(void *)));
+			}
+		}
 
 		/// <summary>
 		/// A list of groups to which current access token refers to
@@ -114,15 +159,15 @@ namespace SyleRia.Security
 	{
 		private ArrayList m_groups;
 		/// <summary>
-		/// groups is read as pairs of 32-bit ints (the SID pointer, then the attributes), which
-		/// matches the 32-bit SID_AND_ATTRIBUTES layout.
+		/// groups is read as SID_AND_ATTRIBUTES elements (the SID pointer, then the attributes),
+		/// whatever the pointer size.
 		/// </summary>
 		public unsafe GroupList(int cGroups, _SID_AND_ATTRIBUTES *groups)
 		{
 			m_groups = new ArrayList(cGroups);
 			for(int i = 0; i < cGroups; ++i)
 			{
-				m_groups.Add(new Group(new SID(((int *)groups)[i * 2]), (uint)((int *)groups)[i * 2 + 1]));
+				m_groups.Add(new Group(new SID(groups[i].Sid), groups[i].Attributes));
 			}
 		}
 		/// <summary>
@@ -401,6 +446,34 @@ namespace SyleRia.Security
 		private string m_domainName;
 		private string m_stringForm;
 
+		/// <summary>
+		/// Keeps its own copy of psid and resolves its account. A SID that does not resolve keeps
+		/// null names and SidType.Unknown.
+		/// </summary>
+		public unsafe SID(void *psid)
+		{
+			uint cchName = 0;
+			uint cchDomain = 0;
+			int use;
+			m_psid = Module.Sec_SidDup(psid);
+			m_type = SidType.Unknown;
+			m_userName = null;
+			m_domainName = null;
+			m_stringForm = null;
+			// The first call learns the sizes, which include the terminating nulls.
+			if(0 == Module.LookupAccountSidW(null, m_psid, null, &cchName, null, &cchDomain, &use) && 122 /*ERROR_INSUFFICIENT_BUFFER*/ == Module.GetLastError())
+			{
+				char *name = stackalloc char[(int)cchName];
+				char *domain = stackalloc char[(int)cchDomain];
+				if(0 != Module.LookupAccountSidW(null, m_psid, name, &cchName, domain, &cchDomain, &use))
+				{
+					m_userName = new string(name);
+					m_domainName = new string(domain);
+					m_type = (SidType)use;
+				}
+			}
+		}
+
 		public unsafe void Close()
 		{
 			if(0 != (int)m_psid)
@@ -413,11 +486,13 @@ namespace SyleRia.Security
 		{
 			Close();
 		}
-		public int Size
+		public unsafe int Size
 		{
 			get
 			{
-				return (int)0;
+				// The sub-authority count is the byte at 1. Each sub-authority takes 4 bytes after
+				// the 8-byte header.
+				return 8 + 4 * ((byte *)m_psid)[1];
 			}
 		}
 		public SidType Type
@@ -599,6 +674,16 @@ namespace SyleRia.Security
 
 	public class SystemAuditACE : ACE
 	{
+		private static readonly IntPtr s_typeString = Marshal.StringToHGlobalUni("SYSTEM_AUDIT_ACE_TYPE");
+
+		public unsafe SystemAuditACE(void *t)
+			: base(t)
+		{
+		}
+		protected override unsafe char *TypeString()
+		{
+			return (char *)s_typeString;
+		}
 		public bool FailedAccess
 		{
 			get
