@@ -6,6 +6,7 @@
 #include <grp.h>
 #include <pwd.h>
 #include <stdint.h>
+#include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include <unistd.h>
@@ -15,6 +16,11 @@ typedef struct
 	uid_t uid;
 	int cGroups;
 	gid_t *groups; /* the effective gid, then every other supplementary group */
+	uint64_t capPrm;
+	uint64_t capEff;
+	uint32_t umask;
+	uint32_t session;
+	uint32_t id;
 } token;
 
 typedef struct
@@ -24,6 +30,8 @@ typedef struct
 } info;
 
 static __thread uint32_t lastError;
+static uint32_t tokenIds;
+static const unsigned char everyone[12] = { 1, 1, 0, 0, 0, 0, 0, 1 }; /* S-1-1-0 */
 
 void SetLastError(uint32_t error)
 {
@@ -46,6 +54,26 @@ void *GetCurrentThread(void)
 	return (void *)-2;
 }
 
+/* Reads the number after key in /proc/thread-self/status. */
+static uint64_t status(const char *key, int base)
+{
+	char line[256];
+	uint64_t value = 0;
+	FILE *f = fopen("/proc/thread-self/status", "r");
+	while(NULL != f && NULL != fgets(line, sizeof line, f))
+	{
+		if(0 == strncmp(line, key, strlen(key)))
+		{
+			value = strtoull(line + strlen(key), NULL, base);
+		}
+	}
+	if(NULL != f)
+	{
+		fclose(f);
+	}
+	return value;
+}
+
 int OpenThreadToken(void *thread, uint32_t access, int openAsSelf, void **handle)
 {
 	token *t = calloc(1, sizeof *t);
@@ -62,6 +90,11 @@ int OpenThreadToken(void *thread, uint32_t access, int openAsSelf, void **handle
 			t->groups[t->cGroups++] = t->groups[i];
 		}
 	}
+	t->capPrm = status("CapPrm:", 16);
+	t->capEff = status("CapEff:", 16);
+	t->umask = status("Umask:", 8);
+	t->session = getsid(0);
+	t->id = __sync_add_and_fetch(&tokenIds, 1);
 	*handle = t;
 	return 1;
 }
@@ -116,12 +149,92 @@ static void putsaa(info *b, size_t sidAt, uint32_t attributes)
 	put(b, NULL, sizeof(void *) - 4);
 }
 
+/* An ACCESS_ALLOWED_ACE with no flags, whose cbSid-byte SID follows. */
+static void putace(info *b, uint32_t mask, uint16_t cbSid)
+{
+	uint16_t header[2] = { 0, 8 + cbSid }; /* AceType and AceFlags, then AceSize */
+	put(b, header, 4);
+	put(b, &mask, 4);
+}
+
+/* The access that rwx permission bits give. */
+static uint32_t rights(uint32_t bits)
+{
+	return (bits & 4 ? 0x120089 : 0) | (bits & 2 ? 0x120116 : 0) | (bits & 1 ? 0x1200A0 : 0);
+}
+
 /* Writes, or only counts, the answer for one information class; 0 for a class it doesn't hold. */
 static int answer(token *t, int infoClass, info *b)
 {
 	uint32_t i, n;
+	char path[32], name[8] = { 0 };
+	FILE *f;
 	switch(infoClass)
 	{
+	case 1: /* TokenUser */
+		putsaa(b, 2 * sizeof(void *), 0);
+		putsid(b, 1, t->uid);
+		return 1;
+	case 4: /* TokenOwner */
+	case 5: /* TokenPrimaryGroup */
+		putptr(b, sizeof(void *));
+		putsid(b, 4 == infoClass ? 1 : 2, 4 == infoClass ? t->uid : t->groups[0]);
+		return 1;
+	case 3: /* TokenPrivileges: one a permitted capability, enabled when it is effective */
+		n = __builtin_popcountll(t->capPrm);
+		put(b, &n, 4);
+		for(i = 0; i < 64; i++)
+		{
+			if(1 & t->capPrm >> i)
+			{
+				uint32_t entry[3] = { i, 0, (1 & t->capEff >> i) ? 0x2 : 0 };
+				put(b, entry, sizeof entry);
+			}
+		}
+		return 1;
+	case 6: /* TokenDefaultDacl: the access that the umask leaves to owner, group and others */
+		{
+			uint16_t header[4] = { 2, 8 + 3 * 8 + 16 + 16 + 12, 3, 0 }; /* AclRevision, AclSize, AceCount */
+			putptr(b, sizeof(void *));
+			put(b, header, sizeof header);
+			putace(b, rights(~t->umask >> 6 & 7), 16);
+			putsid(b, 1, t->uid);
+			putace(b, rights(~t->umask >> 3 & 7), 16);
+			putsid(b, 2, t->groups[0]);
+			putace(b, rights(~t->umask & 7), 12);
+			put(b, everyone, 12);
+		}
+		return 1;
+	case 7: /* TokenSource: the session leader's name and the session */
+		snprintf(path, sizeof path, "/proc/%u/comm", t->session);
+		if(NULL != (f = fopen(path, "r")))
+		{
+			char *end;
+			fread(name, 1, sizeof name, f);
+			fclose(f);
+			if(NULL != (end = memchr(name, '\n', sizeof name)))
+			{
+				*end = 0;
+			}
+		}
+		put(b, name, sizeof name);
+		put(b, &t->session, 4);
+		put(b, NULL, 4);
+		return 1;
+	case 10: /* TokenStatistics */
+		{
+			uint32_t statistics[14] = {
+				t->id, 0, /* TokenId */
+				t->session, 0, /* AuthenticationId */
+				0xFFFFFFFF, 0x7FFFFFFF, /* ExpirationTime */
+				1, 0, /* TokenPrimary, ImpersonationLevel */
+				0, 0, /* DynamicCharged, DynamicAvailable */
+				t->cGroups, __builtin_popcountll(t->capPrm),
+				t->id, 0 /* ModifiedId */
+			};
+			put(b, statistics, sizeof statistics);
+		}
+		return 1;
 	case 2: /* TokenGroups */
 	case 11: /* TokenRestrictedSids: Linux credentials hold none */
 		n = 2 == infoClass ? t->cGroups : 0;
@@ -181,7 +294,13 @@ int LookupAccountSidW(const uint16_t *system, const unsigned char *sid, uint16_t
 	int type = 0;
 	size_t cchAccount, cchRealm;
 	memcpy(&kind, sid + 8, 4);
-	if(0 == memcmp(sid, unixAuthority, 8))
+	if(0 == memcmp(sid, everyone, sizeof everyone))
+	{
+		account = "Everyone";
+		realm = "";
+		type = 5; /* SidTypeWellKnownGroup */
+	}
+	else if(0 == memcmp(sid, unixAuthority, 8))
 	{
 		memcpy(&id, sid + 12, 4);
 		if(1 == kind)

@@ -78,11 +78,13 @@ namespace SyleRia.Security
 			return new AccessToken(hToken);
 		}
 
+		private unsafe delegate T InformationReader<T>(byte *info);
+
 		/// <summary>
 		/// Calls GetTokenInformation twice, first to learn the size and then into a buffer of that
-		/// size. Returns the buffer, or null when the call fails.
+		/// size, which read turns into the result. Returns null when the call fails.
 		/// </summary>
-		private unsafe byte[] _get_information(int infoClass)
+		private unsafe T _get_information<T>(int infoClass, InformationReader<T> read) where T : class
 		{
 			uint cb = 0;
 			Module.GetTokenInformation(m_hToken, infoClass, null, 0, &cb);
@@ -93,23 +95,15 @@ namespace SyleRia.Security
 				{
 					return null;
 				}
+				return read(p);
 			}
-			return buffer;
 		}
 
 		private unsafe GroupList _get_groups(int infoClass)
 		{
-			byte[] buffer = _get_information(infoClass);
-			if(null == buffer)
-			{
-				return null;
-			}
-			fixed(byte *p = buffer)
-			{
-				// TOKEN_GROUPS: the DWORD GroupCount, then the SID_AND_ATTRIBUTES array at
-				// pointer alignment.
-				return new GroupList(*(int *)p, (_SID_AND_ATTRIBUTES *)(p + sizeof(void *)));
-			}
+			// TOKEN_GROUPS: the DWORD GroupCount, then the SID_AND_ATTRIBUTES array at pointer
+			// alignment.
+			return _get_information(infoClass, p => new GroupList(*(int *)p, (_SID_AND_ATTRIBUTES *)(p + sizeof(void *))));
 		}
 
 		/// <summary>
@@ -146,6 +140,119 @@ namespace SyleRia.Security
 					m_restrictedSIDs = _get_groups(11 /*TokenRestrictedSids*/);
 				}
 				return m_restrictedSIDs;
+			}
+		}
+
+		/// <summary>
+		/// The user of the token.
+		/// </summary>
+		public unsafe SID User
+		{
+			get
+			{
+				if (null == m_user)
+				{
+					// Information class 1 is TokenUser: a SID_AND_ATTRIBUTES, whose SID comes first.
+					m_user = _get_information(1 /*TokenUser*/, p => new SID(*(void **)p));
+				}
+				return m_user;
+			}
+		}
+
+		/// <summary>
+		/// The default owner of objects that the token creates.
+		/// </summary>
+		public unsafe SID Owner
+		{
+			get
+			{
+				if (null == m_owner)
+				{
+					// Information class 4 is TokenOwner: a PSID.
+					m_owner = _get_information(4 /*TokenOwner*/, p => new SID(*(void **)p));
+				}
+				return m_owner;
+			}
+		}
+
+		/// <summary>
+		/// The default primary group of objects that the token creates.
+		/// </summary>
+		public unsafe SID PrimaryGroup
+		{
+			get
+			{
+				if (null == m_primaryGroup)
+				{
+					// Information class 5 is TokenPrimaryGroup: a PSID.
+					m_primaryGroup = _get_information(5 /*TokenPrimaryGroup*/, p => new SID(*(void **)p));
+				}
+				return m_primaryGroup;
+			}
+		}
+
+		/// <summary>
+		/// The privileges that the token holds.
+		/// </summary>
+		public unsafe PrivilegeList Privileges
+		{
+			get
+			{
+				if (null == m_privileges)
+				{
+					// Information class 3 is TokenPrivileges: the DWORD PrivilegeCount, then the
+					// LUID_AND_ATTRIBUTES entries at offset 4.
+					m_privileges = _get_information(3 /*TokenPrivileges*/, p => new PrivilegeList(*(int *)p, (_LUID_AND_ATTRIBUTES *)(p + 4)));
+				}
+				return m_privileges;
+			}
+		}
+
+		/// <summary>
+		/// The DACL given to objects that the token creates without a security descriptor.
+		/// </summary>
+		public unsafe ACL DefaultDACL
+		{
+			get
+			{
+				if (null == m_defaultDACL)
+				{
+					// Information class 6 is TokenDefaultDacl: a PACL.
+					m_defaultDACL = _get_information(6 /*TokenDefaultDacl*/, p => new ACL(*(void **)p));
+				}
+				return m_defaultDACL;
+			}
+		}
+
+		/// <summary>
+		/// The source of the token.
+		/// </summary>
+		public unsafe TokenSource Source
+		{
+			get
+			{
+				if (null == m_source)
+				{
+					// Information class 7 is TokenSource.
+					m_source = _get_information(7 /*TokenSource*/, p => new TokenSource((_TOKEN_SOURCE *)p));
+				}
+				return m_source;
+			}
+		}
+
+		/// <summary>
+		/// The statistics of the token.
+		/// </summary>
+		public unsafe TokenStatistics Statistics
+		{
+			get
+			{
+				if (null == m_statistics)
+				{
+					// Information class 10 is TokenStatistics.
+					m_statistics = _get_information(10 /*TokenStatistics*/, p => new TokenStatistics((_TOKEN_STATISTICS *)p));
+				}
+				return m_statistics;
 			}
 		}
 	}
@@ -197,6 +304,39 @@ namespace SyleRia.Security
 	{
 		private uint	m_revision;
 		private ArrayList m_aces;
+
+		/// <summary>
+		/// Reads the ACL header and each ACE of a type it knows. An ACE of another type is passed
+		/// over.
+		/// </summary>
+		public unsafe ACL(void *pacl)
+		{
+			byte *ace;
+			int cAces;
+			// AclRevision is the byte at 0 and AceCount the ushort at 4. The first ACE follows the
+			// 8-byte header.
+			m_revision = ((byte *)pacl)[0];
+			cAces = *(ushort *)((byte *)pacl + 4);
+			m_aces = new ArrayList(cAces);
+			ace = (byte *)pacl + 8;
+			for(int i = 0; i < cAces; ++i)
+			{
+				// AceType is the byte at 0 and AceSize the ushort at 2.
+				switch(ace[0])
+				{
+					case 0 /*ACCESS_ALLOWED_ACE_TYPE*/:
+						m_aces.Add(new AccessAllowedACE(ace));
+						break;
+					case 1 /*ACCESS_DENIED_ACE_TYPE*/:
+						m_aces.Add(new AccessDeniedACE(ace));
+						break;
+					case 2 /*SYSTEM_AUDIT_ACE_TYPE*/:
+						m_aces.Add(new SystemAuditACE(ace));
+						break;
+				}
+				ace += *(ushort *)(ace + 2);
+			}
+		}
 		/// <summary>
 		/// The list is cleared but kept, so a second call finds nothing to dispose.
 		/// </summary>
@@ -670,6 +810,34 @@ namespace SyleRia.Security
 				return 0 != (1 & m_flags);
 			}
     }
+	}
+
+	public class AccessAllowedACE : ACE
+	{
+		private static readonly IntPtr s_typeString = Marshal.StringToHGlobalUni("ACCESS_ALLOWED_ACE_TYPE");
+
+		public unsafe AccessAllowedACE(void *t)
+			: base(t)
+		{
+		}
+		protected override unsafe char *TypeString()
+		{
+			return (char *)s_typeString;
+		}
+	}
+
+	public class AccessDeniedACE : ACE
+	{
+		private static readonly IntPtr s_typeString = Marshal.StringToHGlobalUni("ACCESS_DENIED_ACE_TYPE");
+
+		public unsafe AccessDeniedACE(void *t)
+			: base(t)
+		{
+		}
+		protected override unsafe char *TypeString()
+		{
+			return (char *)s_typeString;
+		}
 	}
 
 	public class SystemAuditACE : ACE
