@@ -1059,6 +1059,27 @@ namespace SyleRia.Security
 
 	public sealed class RightsTranslator
 	{
+		/// <summary>
+		/// The names of the object-specific bits 0 to 15, indexed by ObjectClass and then by bit.
+		/// </summary>
+		private static readonly string[][] s_specificRights =
+		{
+			new string[] { "TOKEN_ASSIGN_PRIMARY", "TOKEN_DUPLICATE", "TOKEN_IMPERSONATE", "TOKEN_QUERY", "TOKEN_QUERY_SOURCE", "TOKEN_ADJUST_PRIVILEGES", "TOKEN_ADJUST_GROUPS", "TOKEN_ADJUST_DEFAULT", "TOKEN_ADJUST_SESSIONID" },
+			new string[] { "FILE_READ_DATA", "FILE_WRITE_DATA", "FILE_APPEND_DATA", "FILE_READ_EA", "FILE_WRITE_EA", "FILE_EXECUTE", "FILE_DELETE_CHILD", "FILE_READ_ATTRIBUTES", "FILE_WRITE_ATTRIBUTES" },
+			new string[] { "PROCESS_TERMINATE", "PROCESS_CREATE_THREAD", "PROCESS_SET_SESSIONID", "PROCESS_VM_OPERATION", "PROCESS_VM_READ", "PROCESS_VM_WRITE", "PROCESS_DUP_HANDLE", "PROCESS_CREATE_PROCESS", "PROCESS_SET_QUOTA", "PROCESS_SET_INFORMATION", "PROCESS_QUERY_INFORMATION", "PROCESS_SUSPEND_RESUME" },
+			new string[] { "KEY_QUERY_VALUE", "KEY_SET_VALUE", "KEY_CREATE_SUB_KEY", "KEY_ENUMERATE_SUB_KEYS", "KEY_NOTIFY", "KEY_CREATE_LINK" },
+			new string[] { "SERVICE_QUERY_CONFIG", "SERVICE_CHANGE_CONFIG", "SERVICE_QUERY_STATUS", "SERVICE_ENUMERATE_DEPENDENTS", "SERVICE_START", "SERVICE_STOP", "SERVICE_PAUSE_CONTINUE", "SERVICE_INTERROGATE", "SERVICE_USER_DEFINED_CONTROL" },
+			new string[] { "THREAD_TERMINATE", "THREAD_SUSPEND_RESUME", null, "THREAD_GET_CONTEXT", "THREAD_SET_CONTEXT", "THREAD_SET_INFORMATION", "THREAD_QUERY_INFORMATION", "THREAD_SET_THREAD_TOKEN", "THREAD_IMPERSONATE", "THREAD_DIRECT_IMPERSONATION" }
+		};
+		/// <summary>
+		/// The names of the standard and generic bits 16 to 31, the same for every class.
+		/// </summary>
+		private static readonly string[] s_standardRights =
+		{
+			"DELETE", "READ_CONTROL", "WRITE_DAC", "WRITE_OWNER", "SYNCHRONIZE", null, null, null,
+			"ACCESS_SYSTEM_SECURITY", "MAXIMUM_ALLOWED", null, null, "GENERIC_ALL", "GENERIC_EXECUTE", "GENERIC_WRITE", "GENERIC_READ"
+		};
+
 		private RightsTranslator()
 		{
 		}
@@ -1071,7 +1092,19 @@ namespace SyleRia.Security
     /// <returns>String representing the access rights distinguish by object class.</returns>
 		public static string Translate(uint rights, ObjectClass objectClass)
 		{
-			return null;
+			string[] specificRights = s_specificRights[(int)objectClass];
+			ArrayList names = new ArrayList();
+			// The set bits are named lowest first. A bit with no name for the class is written as
+			// its hex value, so 0x200 for Files gives "0x00000200".
+			for(int bit = 0; bit < 32; ++bit)
+			{
+				if(0 != (1 & rights >> bit))
+				{
+					string name = bit < 16 ? (bit < specificRights.Length ? specificRights[bit] : null) : s_standardRights[bit - 16];
+					names.Add(null == name ? string.Format("0x{0:X8}", 1u << bit) : name);
+				}
+			}
+			return string.Join(" | ", (string[])names.ToArray(typeof(string)));
 		}
 
     /// <summary>
