@@ -16,6 +16,8 @@ namespace SyleRia.Collections
 			// Each distinct empty string is counted once, because its later copies are already
 			// nulled before the outer loop reaches them.
 			int emptyStringCount = 0;
+			// Nulls met by the outer loop: those in the input and the duplicates nulled below.
+			int nullCount = 0;
 			int s1;
 			int s2;
 			for ( s1 = 0; s1 < strings.Length; s1++)
@@ -41,13 +43,15 @@ namespace SyleRia.Collections
 						}
 					}
 				}
+				else
+					nullCount++;
 			}//end outer for
 			string[] normalizedStrings = null;
 			if ( removedCount != strings.Length)
 			{
-				// Example: {"a","A",""} with elision on gives removedCount 1 and emptyStringCount
+				// Example: {"a","A",""} with elision on gives nullCount 1 and emptyStringCount
 				// 1, so the new array has 3-2 = 1 slot, holding "a".
-				normalizedStrings = new string[strings.Length - ( removedCount + emptyStringCount)];
+				normalizedStrings = new string[strings.Length - ( nullCount + emptyStringCount)];
 				int s = 0;
 				int sb = 0;
 				for (; s < strings.Length; s++)
@@ -69,6 +73,8 @@ namespace SyleRia.Collections
 			int o1;
 			int o2;
 			int removedCount = 0;
+			// Nulls met by the outer loop: those in the input and the duplicates nulled below.
+			int nullCount = 0;
 			for (o1 = 0; o1 < objects.Length; o1++)
 			{
 				if ( objects[o1] != null)
@@ -84,12 +90,14 @@ namespace SyleRia.Collections
 						}
 					}
 				}
+				else
+					nullCount++;
 			}//end outer for
 			object[] normalizedObjects = null;
 			if ( removedCount != objects.Length)
 			{
 				// Kept items stay in their first-seen order.
-				normalizedObjects = new object[ objects.Length - removedCount];
+				normalizedObjects = new object[ objects.Length - nullCount];
 				int o = 0;
 				int ob = 0;
 				for ( ; o < objects.Length; o++)

@@ -12,6 +12,7 @@ namespace SyleRia.Tests
 		public void RemoveDuplicatesKeepsFirstSpellingIgnoringCaseAndDropsBlanks()
 		{
 			Assert.Equal(new[] { "a", "b" }, Sorter.RemoveDuplicates(new[] { "a", "b", "A", "", "B", "" }));
+			Assert.Equal(new[] { "a", "b" }, Sorter.RemoveDuplicates(new[] { "a", null, "b", "A" }));
 		}
 
 		[Fact]
@@ -24,6 +25,7 @@ namespace SyleRia.Tests
 		public void ObjectsAreComparedByEquals()
 		{
 			Assert.Equal(new object[] { 1, "x", 2 }, Sorter.RemoveDuplicates(new object[] { 1, "x", 1, 2, "x" }));
+			Assert.Equal(new object[] { 1, 2 }, Sorter.RemoveDuplicates(new object[] { 1, null, 2, 1 }));
 		}
 	}
 

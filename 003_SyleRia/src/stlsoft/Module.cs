@@ -79,8 +79,8 @@ internal partial class Module
 	{
 		uint cch;
 		// 0x1000 asks for system message text and 0xFF keeps it on one line. 0x400 requests the
-		// user's default language. With no argument array, any inserts are left as written.
-		cch = FormatMessageW(0x10FF, null, dwErr, 0x400, buffer, cchBuffer, null);
+		// user's default language. There is no argument array, so 0x200 leaves any inserts as written.
+		cch = FormatMessageW(0x12FF, null, dwErr, 0x400, buffer, cchBuffer, null);
 		if(0 != cch)
 		{
 			char *end;
@@ -157,7 +157,7 @@ internal partial class Module
 	}
 	/// <summary>
 	/// Layout of the buffer object: the heap handle at offset 0, 1024 bytes of inline space (512
-	/// wide chars) at offset 4, the data pointer at 1028 and the item count at 1032.
+	/// wide chars) at offset 8, the data pointer at 1032 and the item count at 1040.
 	/// </summary>
 	[SpecialName]
 	public static unsafe stlsoft.aa *AutoBufferConstruct(stlsoft.aa *autoBuffer, uint cItems)
@@ -165,7 +165,7 @@ internal partial class Module
 		void *buffer;
 		void *heap;
 		heap = GetProcessHeap();
-		*(int*)autoBuffer = (int)heap;
+		*(void **)autoBuffer = heap;
 		// Up to 0x200 (512) chars fit in the inline space. Larger requests come from the process
 		// heap. For example, 600 chars needs 1200 bytes from HeapAlloc.
 		if(0x200 < cItems)
@@ -174,21 +174,21 @@ internal partial class Module
 		}
 		else
 		{
-			buffer = (byte *)autoBuffer + 4;
+			buffer = (byte *)autoBuffer + 8;
 		}
-		*(int*)((byte *)autoBuffer + 1028) = (int)buffer;
-		*(int*)((byte *)autoBuffer + 1028 + 4) = buffer == null ? 0 : (int)cItems;
+		*(void **)((byte *)autoBuffer + 1032) = buffer;
+		*(int*)((byte *)autoBuffer + 1032 + 8) = buffer == null ? 0 : (int)cItems;
 		return autoBuffer;
 	}
 	public static unsafe void AutoBufferDestroy(stlsoft.aa *autoBuffer)
 	{
-		uint ptr;
-		ptr = (uint)*(int*)((byte *)autoBuffer + 1028);
+		void *ptr;
+		ptr = *(void **)((byte *)autoBuffer + 1032);
 		// Only heap memory is freed. The inline space belongs to the object itself, which is why
 		// the heap handle was saved at construction.
-		if((int)ptr != (int)((byte *)autoBuffer + 4))
+		if(ptr != (byte *)autoBuffer + 8)
 		{
-			HeapFree((void *)*(int*)autoBuffer, 0, (void *)ptr);
+			HeapFree(*(void **)autoBuffer, 0, ptr);
 		}
 	}
 	[SpecialName]
@@ -196,13 +196,13 @@ internal partial class Module
 	{
 		IntPtr hglobal;
 		hglobal = Marshal.StringToHGlobalUni(value);
-		*(int*)holder = (int)hglobal.ToPointer();
+		*(void **)holder = hglobal.ToPointer();
 		return holder;
 	}
 	public static unsafe void StringHolderDestroy(stlsoft.dotnetstl_project.ah *holder)
 	{
 		IntPtr hglobal;
-		hglobal = new IntPtr(*(int*)holder);
+		hglobal = new IntPtr(*(void **)holder);
 		Marshal.FreeHGlobal(hglobal);
 	}
 }
@@ -254,7 +254,7 @@ namespace stlsoft
 	/// <summary>
 	/// The layout is given in Module.AutoBufferConstruct's comment.
 	/// </summary>
-	[StructLayout(LayoutKind.Sequential, Size = 1036)]
+	[StructLayout(LayoutKind.Sequential, Size = 1044)]
 	internal struct aa
 	{
 	}
@@ -263,7 +263,7 @@ namespace stlsoft
 		/// <summary>
 		/// The HGLOBAL of the held string is the field at offset 0.
 		/// </summary>
-		[StructLayout(LayoutKind.Sequential, Size = 4)]
+		[StructLayout(LayoutKind.Sequential, Size = 8)]
 		internal struct ah
 		{
 		}
