@@ -62,7 +62,7 @@ internal partial class Module
 	/// <summary>
 	/// Disposes item when it is non-null and then nulls the reference, so a second call does nothing.
 	/// </summary>
-	public static void cz<T>(ref T item) where T : class, IDisposable
+	public static void DisposeAndNull<T>(ref T item) where T : class, IDisposable
 	{
 		if(null != item)
 		{
@@ -133,8 +133,9 @@ internal partial class Module
 		return last;
 	}
 	/// <summary>
-	/// Hands every element to cz as IDisposable. Elements that do not implement it arrive as null
-	/// through the as cast. The list itself is left intact, and clearing it is up to the caller.
+	/// Hands every element to DisposeAndNull as IDisposable. Elements that do not implement it
+	/// arrive as null through the as cast. The list itself is left intact, and clearing it is up to
+	/// the caller.
 	/// </summary>
 	public static void DisposeAll(ArrayList pc)
 	{
@@ -149,7 +150,7 @@ internal partial class Module
 			{
 				IDisposable item;
 				item = pc[i] as IDisposable;
-				cz(ref item);
+				DisposeAndNull(ref item);
 				i = i + 1;
 			}
 			while(i < count);
@@ -160,7 +161,7 @@ internal partial class Module
 	/// wide chars) at offset 8, the data pointer at 1032 and the item count at 1040.
 	/// </summary>
 	[SpecialName]
-	public static unsafe stlsoft.aa *AutoBufferConstruct(stlsoft.aa *autoBuffer, uint cItems)
+	public static unsafe stlsoft.AutoBuffer *AutoBufferConstruct(stlsoft.AutoBuffer *autoBuffer, uint cItems)
 	{
 		void *buffer;
 		void *heap;
@@ -180,7 +181,7 @@ internal partial class Module
 		*(int*)((byte *)autoBuffer + 1032 + 8) = buffer == null ? 0 : (int)cItems;
 		return autoBuffer;
 	}
-	public static unsafe void AutoBufferDestroy(stlsoft.aa *autoBuffer)
+	public static unsafe void AutoBufferDestroy(stlsoft.AutoBuffer *autoBuffer)
 	{
 		void *ptr;
 		ptr = *(void **)((byte *)autoBuffer + 1032);
@@ -192,14 +193,14 @@ internal partial class Module
 		}
 	}
 	[SpecialName]
-	public static unsafe stlsoft.dotnetstl_project.ah *StringHolderConstruct(stlsoft.dotnetstl_project.ah *holder, string value)
+	public static unsafe stlsoft.dotnetstl_project.StringHolder *StringHolderConstruct(stlsoft.dotnetstl_project.StringHolder *holder, string value)
 	{
 		IntPtr hglobal;
 		hglobal = Marshal.StringToHGlobalUni(value);
 		*(void **)holder = hglobal.ToPointer();
 		return holder;
 	}
-	public static unsafe void StringHolderDestroy(stlsoft.dotnetstl_project.ah *holder)
+	public static unsafe void StringHolderDestroy(stlsoft.dotnetstl_project.StringHolder *holder)
 	{
 		IntPtr hglobal;
 		hglobal = new IntPtr(*(void **)holder);
@@ -255,7 +256,7 @@ namespace stlsoft
 	/// The layout is given in Module.AutoBufferConstruct's comment.
 	/// </summary>
 	[StructLayout(LayoutKind.Sequential, Size = 1044)]
-	internal struct aa
+	internal struct AutoBuffer
 	{
 	}
 	namespace dotnetstl_project
@@ -264,7 +265,7 @@ namespace stlsoft
 		/// The HGLOBAL of the held string is the field at offset 0.
 		/// </summary>
 		[StructLayout(LayoutKind.Sequential, Size = 8)]
-		internal struct ah
+		internal struct StringHolder
 		{
 		}
 		/// <summary>

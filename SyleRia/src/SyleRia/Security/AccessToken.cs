@@ -50,12 +50,12 @@ namespace SyleRia.Security
 				Module.CloseHandle(m_hToken);
 				m_hToken = null;
 			}
-			Module.cz(ref m_user);
-			Module.cz(ref m_groups);
-			Module.cz(ref m_owner);
-			Module.cz(ref m_primaryGroup);
-			Module.cz(ref m_defaultDACL);
-      Module.cz(ref m_restrictedSIDs);
+			Module.DisposeAndNull(ref m_user);
+			Module.DisposeAndNull(ref m_groups);
+			Module.DisposeAndNull(ref m_owner);
+			Module.DisposeAndNull(ref m_primaryGroup);
+			Module.DisposeAndNull(ref m_defaultDACL);
+      Module.DisposeAndNull(ref m_restrictedSIDs);
 		}
 
 		public virtual void Dispose()
@@ -720,22 +720,22 @@ namespace SyleRia.Security
 		protected unsafe abstract char *TypeString();
 
 		/// <summary>
-		/// t points at an ACE header: the type byte at 0, the flags byte at 1 and the size at 2.
+		/// ace points at an ACE header: the type byte at 0, the flags byte at 1 and the size at 2.
 		/// The access mask follows at byte 4 and the SID at byte 8.
 		/// </summary>
-		protected unsafe ACE(void *t)
+		protected unsafe ACE(void *ace)
 		{
 			m_flags = 0;
 			m_mask = 0;
 			m_sid = null;
-			m_flags = ((byte *)t)[1];
-			m_mask = (uint)((int *)t)[1];
-			m_sid = new SID((byte *)t + 8);
+			m_flags = ((byte *)ace)[1];
+			m_mask = (uint)((int *)ace)[1];
+			m_sid = new SID((byte *)ace + 8);
 		}
 
 		public void Close()
 		{
-			Module.cz(ref m_sid);
+			Module.DisposeAndNull(ref m_sid);
 		}
 		
 		public virtual void Dispose()
@@ -816,8 +816,8 @@ namespace SyleRia.Security
 	{
 		private static readonly IntPtr s_typeString = Marshal.StringToHGlobalUni("ACCESS_ALLOWED_ACE_TYPE");
 
-		public unsafe AccessAllowedACE(void *t)
-			: base(t)
+		public unsafe AccessAllowedACE(void *ace)
+			: base(ace)
 		{
 		}
 		protected override unsafe char *TypeString()
@@ -830,8 +830,8 @@ namespace SyleRia.Security
 	{
 		private static readonly IntPtr s_typeString = Marshal.StringToHGlobalUni("ACCESS_DENIED_ACE_TYPE");
 
-		public unsafe AccessDeniedACE(void *t)
-			: base(t)
+		public unsafe AccessDeniedACE(void *ace)
+			: base(ace)
 		{
 		}
 		protected override unsafe char *TypeString()
@@ -844,8 +844,8 @@ namespace SyleRia.Security
 	{
 		private static readonly IntPtr s_typeString = Marshal.StringToHGlobalUni("SYSTEM_AUDIT_ACE_TYPE");
 
-		public unsafe SystemAuditACE(void *t)
-			: base(t)
+		public unsafe SystemAuditACE(void *ace)
+			: base(ace)
 		{
 		}
 		protected override unsafe char *TypeString()
@@ -886,7 +886,7 @@ namespace SyleRia.Security
 		}
 		public void Close()
 		{
-			Module.cz(ref m_sid);
+			Module.DisposeAndNull(ref m_sid);
 		}
 
 		public virtual void Dispose()
