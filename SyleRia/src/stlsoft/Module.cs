@@ -8,57 +8,57 @@ using System.Security;
 internal partial class Module
 {
 	[DllImport("kernel32")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
-	public static extern void SetLastError(uint p0);
+	public static extern void SetLastError(uint dwErrCode);
 	[DllImport("kernel32")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
 	public static extern uint GetLastError();
 	[DllImport("advapi32")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
-	public static unsafe extern int GetTokenInformation(void *p0, int p1, void *p2, uint p3, uint *p4);
+	public static unsafe extern int GetTokenInformation(void *hToken, int infoClass, void *info, uint cbInfo, uint *pcbReturned);
 	[DllImport("kernel32")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
 	public static unsafe extern void *GetCurrentProcess();
 	[DllImport("advapi32")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
-	public static unsafe extern int OpenProcessToken(void *p0, uint p1, void **p2);
+	public static unsafe extern int OpenProcessToken(void *hProcess, uint desiredAccess, void **phToken);
 	[DllImport("kernel32")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
 	public static unsafe extern void *GetProcessHeap();
 	[DllImport("kernel32")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
-	public static unsafe extern void *HeapAlloc(void *p0, uint p1, uint p2);
+	public static unsafe extern void *HeapAlloc(void *hHeap, uint dwFlags, uint dwBytes);
 	[DllImport("kernel32")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
-	public static unsafe extern int HeapFree(void *p0, uint p1, void *p2);
+	public static unsafe extern int HeapFree(void *hHeap, uint dwFlags, void *lpMem);
 	[DllImport("kernel32")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
-	public static unsafe extern uint FormatMessageW(uint p0, void *p1, uint p2, uint p3, char *p4, uint p5, sbyte **p6);
+	public static unsafe extern uint FormatMessageW(uint dwFlags, void *lpSource, uint dwMessageId, uint dwLanguageId, char *lpBuffer, uint nSize, sbyte **arguments);
 	[DllImport("kernel32")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
-	public static unsafe extern int CloseHandle(void *p0);
+	public static unsafe extern int CloseHandle(void *hObject);
 	[DllImport("sec")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
-	public static unsafe extern void Sec_Free(void *p0);
+	public static unsafe extern void Sec_Free(void *pv);
 	[DllImport("sec")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
-	public static unsafe extern void *Sec_Alloc(uint p0);
+	public static unsafe extern void *Sec_Alloc(uint cb);
 	[DllImport("kernel32")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
-	public static unsafe extern void OutputDebugStringW(char *p0);
+	public static unsafe extern void OutputDebugStringW(char *lpOutputString);
 	[DllImport("advapi32")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
-	public static unsafe extern int LookupPrivilegeNameW(char *p0, _LUID *p1, char *p2, uint *p3);
+	public static unsafe extern int LookupPrivilegeNameW(char *lpSystemName, _LUID *lpLuid, char *lpName, uint *cchName);
 	[DllImport("advapi32")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
-	public static unsafe extern int LookupPrivilegeDisplayNameW(char *p0, char *p1, char *p2, uint *p3, uint *p4);
+	public static unsafe extern int LookupPrivilegeDisplayNameW(char *lpSystemName, char *lpName, char *lpDisplayName, uint *cchDisplayName, uint *lpLanguageId);
 	[DllImport("sec")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
 	public static unsafe extern void *Sec_AllocSidFromThreadContext(uint p0, uint *p1);
 	[DllImport("sec")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
 	public static unsafe extern void *Sec_AllocSidFromProcessContext(uint *p0);
 	[DllImport("advapi32")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
-	public static unsafe extern int LookupAccountSidW(char *p0, void *p1, char *p2, uint *p3, char *p4, uint *p5, int *p6);
+	public static unsafe extern int LookupAccountSidW(char *lpSystemName, void *psid, char *name, uint *cchName, char *domainName, uint *cchDomainName, int *peUse);
 	[DllImport("advapi32")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
-	public static unsafe extern int IsValidSid(void *p0);
+	public static unsafe extern int IsValidSid(void *psid);
 	[DllImport("sec")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
-	public static unsafe extern void *Sec_SidDup(void *p0);
+	public static unsafe extern void *Sec_SidDup(void *psid);
 	[DllImport("sec")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
 	public static unsafe extern uint Sec_SidAsTextW(void *p0, char *p1, int *p2);
 	[DllImport("sec")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
 	public static unsafe extern void *Sec_AllocSidFromUserNameW(char *p0, uint *p1);
 	[DllImport("advapi32")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
-	public static unsafe extern int GetUserNameA(sbyte *p0, uint *p1);
+	public static unsafe extern int GetUserNameA(sbyte *lpBuffer, uint *pcbBuffer);
 	[DllImport("sec")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
 	public static unsafe extern int dh(void *p0, uint p1, void *p2);
 	[DllImport("kernel32")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
 	public static unsafe extern void *GetCurrentThread();
 	[DllImport("advapi32")][MethodImplAttribute(MethodImplOptions.PreserveSig)][SuppressUnmanagedCodeSecurity]
-	public static unsafe extern int OpenThreadToken(void *p0, uint p1, int p2, void **p3);
+	public static unsafe extern int OpenThreadToken(void *hThread, uint desiredAccess, int openAsSelf, void **phToken);
 	/// <summary>
 	/// Disposes item when it is non-null and then nulls the reference, so a second call does nothing.
 	/// </summary>
