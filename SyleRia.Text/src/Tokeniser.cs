@@ -95,9 +95,8 @@ namespace SyleRia.Text {
 						i = 0;
 						int j = 0;
 						for (; i < iSize; i++) {
-							string t = tokens[i];
 							if (tokens[i] != null && tokens[i] != "") {
-								temp[j++] = t;
+								temp[j++] = tokens[i];
 							};
 						}
 						tokens = temp;
@@ -149,9 +148,8 @@ namespace SyleRia.Text {
 						i = 0;
 						int j = 0;
 						for (; i < iSize; i++) {
-							string t = tokens[i];
 							if (tokens[i] != null && tokens[i] != "") {
-								temp[j++] = t;
+								temp[j++] = tokens[i];
 							}
 						}
 						tokens = temp;

@@ -87,10 +87,8 @@ internal partial class Module
 			// FormatMessageW ends its text with a line break, and often with a period. For
 			// example, a 19-character result ending in ".\r\n" is cut to 16 characters.
 			end = TrimTrailing(buffer, buffer + cch);
-			*(short*)end = 0;
-			// The byte distance is halved because each wide char is 2 bytes. For example, 32 bytes
-			// gives 16 characters.
-			cch = (uint)((int)end - (int)buffer) >> 1;
+			*end = '\0';
+			cch = (uint)(end - buffer);
 		}
 		return cch;
 	}
@@ -98,7 +96,7 @@ internal partial class Module
 	{
 		// Reads the first 32-bit field of the scope as the saved error code, so the layout of
 		// LastErrorScope must keep that value at offset 0.
-		SetLastError((uint)*(int*)scope);
+		SetLastError(*(uint *)scope);
 	}
 	/// <summary>
 	/// Walks back from last, zeroing each tab, LF, CR, space or period until another character or
@@ -113,12 +111,12 @@ internal partial class Module
 				int ch;
 				char *prev;
 				prev = last - 1;
-				ch = *(ushort*)prev;
+				ch = *prev;
 				// The range check accepts exactly 9, 10, 13, 32 and 46. Any other character stops
 				// the trim.
 				if(9 <= ch && (ch <= 10 || ch == 13 || ch == 32 || ch == 46))
 				{
-					*(short*)prev = 0;
+					*prev = '\0';
 					last = prev;
 				}
 				else

@@ -45,7 +45,7 @@ namespace SyleRia.Security
 		/// </summary>
 		public unsafe void Close()
 		{
-			if(0 != (int)m_hToken)
+			if(null != m_hToken)
 			{
 				Module.CloseHandle(m_hToken);
 				m_hToken = null;
@@ -436,8 +436,7 @@ namespace SyleRia.Security
 		{
 			get
 			{
-				LUID retVal = m_TokenId;
-				return retVal;
+				return m_TokenId;
 			}
 		}
 		/// <summary>
@@ -450,8 +449,7 @@ namespace SyleRia.Security
 		{
 			get
 			{
-				LUID retVal = m_AuthenticationId;
-				return retVal;
+				return m_AuthenticationId;
 			}
 		}
 		/// <summary>
@@ -532,8 +530,7 @@ namespace SyleRia.Security
 		{
 			get
 			{
-				LUID retVal = m_ModifiedId;
-				return retVal;
+				return m_ModifiedId;
 			}
 		}
 	}
@@ -616,7 +613,7 @@ namespace SyleRia.Security
 
 		public unsafe void Close()
 		{
-			if(0 != (int)m_psid)
+			if(null != m_psid)
 			{
 				Module.Sec_Free(m_psid);
 				m_psid = null;
@@ -705,8 +702,7 @@ namespace SyleRia.Security
 		{
 			get
 			{
-				LUID retVal = m_sourceIdentifier;
-				return retVal;
+				return m_sourceIdentifier;
 			}
 		}
 	}
@@ -914,8 +910,7 @@ namespace SyleRia.Security
 			{
 				// The attribute bits are: 0x1 mandatory, 0x2 enabled by default, 0x4 enabled, 0x8
 				// owner, 0x10 deny-only and 0x20000000 resource.
-				bool retVal = (1 & m_attributes >> 2) != 0;
-				return retVal;
+				return (1 & m_attributes >> 2) != 0;
 			}
     }
     /// <summary>
@@ -925,8 +920,7 @@ namespace SyleRia.Security
 		{
 			get
 			{
-				bool retVal = (1 & m_attributes >> 1) != 0;
-				return retVal;
+				return (1 & m_attributes >> 1) != 0;
 			}
     }
     /// <summary>
@@ -937,8 +931,7 @@ namespace SyleRia.Security
 			get
 			{
 				// The test is true when either of the two top bits is set.
-				bool retVal = (m_attributes & 0xC0000000) != 0 ? true : false;
-				return retVal;
+				return (m_attributes & 0xC0000000) != 0;
 			}
     }
     /// <summary>
@@ -948,8 +941,7 @@ namespace SyleRia.Security
 		{
 			get
 			{
-				bool retVal = (1 & m_attributes) != 0;
-				return retVal;
+				return (1 & m_attributes) != 0;
 			}
     }
     /// <summary>
@@ -959,8 +951,7 @@ namespace SyleRia.Security
 		{
 			get
 			{
-				bool retVal = (1 & m_attributes >> 3) != 0;
-				return retVal;
+				return (1 & m_attributes >> 3) != 0;
 			}
     }
     /// <summary>
@@ -970,8 +961,7 @@ namespace SyleRia.Security
 		{
 			get
 			{
-				bool retVal = (1 & m_attributes >> 29) != 0;
-				return retVal;
+				return (1 & m_attributes >> 29) != 0;
 			}
     }
     /// <summary>
@@ -981,8 +971,7 @@ namespace SyleRia.Security
 		{
 			get
 			{
-				bool retVal = (1 & m_attributes >> 4) != 0;
-				return retVal;
+				return (1 & m_attributes >> 4) != 0;
 			}
     }
 	}
@@ -1012,8 +1001,7 @@ namespace SyleRia.Security
 		{
 			get
 			{
-				LUID retVal = m_LUID;
-				return retVal;
+				return m_LUID;
 			}
     }
     
@@ -1026,8 +1014,7 @@ namespace SyleRia.Security
 			{
 				// The privilege attribute bits are: 0x1 enabled by default, 0x2 enabled and
 				// 0x80000000 used for access.
-				bool retVal = (1 & m_attributes >> 1) != 0;
-				return retVal;
+				return (1 & m_attributes >> 1) != 0;
 			}
 			
     }
@@ -1038,8 +1025,7 @@ namespace SyleRia.Security
 		{
 			get
 			{
-				bool retVal = (0 != (1 & m_attributes));
-				return retVal;
+				return 0 != (1 & m_attributes);
 			}
 			
     }
@@ -1050,8 +1036,7 @@ namespace SyleRia.Security
 		{
 			get
 			{
-				bool retVal = (1 & m_attributes >> 31) != 0;
-				return retVal;
+				return (1 & m_attributes >> 31) != 0;
 			}
 			
     }
