@@ -97,7 +97,7 @@ namespace SyleRia.Text {
 						for (; i < iSize; i++) {
 							if (tokens[i] != null && tokens[i] != "") {
 								temp[j++] = tokens[i];
-							};
+							}
 						}
 						tokens = temp;
 					}

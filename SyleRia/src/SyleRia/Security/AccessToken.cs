@@ -1134,8 +1134,8 @@ namespace SyleRia.Security
 		/// <summary>
 		/// The negative values lie outside the native range, which starts at Anonymous = 0.
 		/// </summary>
-		Unknown = -(1),
-		NotImpersonation = -(2),
+		Unknown = -1,
+		NotImpersonation = -2,
 		Anonymous = 0,
 		Identification,
 		Impersonation,
@@ -1144,7 +1144,7 @@ namespace SyleRia.Security
 
 	public enum TokenType 
 	{
-		Unknown = -(1),
+		Unknown = -1,
 		Primary = 1, // The token is a primary token
 		Impersonation, // The token is an impersonation token.
 	}
